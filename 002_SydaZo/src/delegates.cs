@@ -42,7 +42,8 @@ namespace SydaZo
         /// Graph= DH;
         /// </summary>
         HistoryDelay,
-        VolumeTick
+        VolumeTick,
+        Trade
     }
 
     /// <summary>
