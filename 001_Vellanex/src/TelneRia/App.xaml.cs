@@ -54,6 +54,13 @@ namespace TelneRia
 
         private void Application_Startup_1(object sender, StartupEventArgs e)
         {
+            if (!SingleInstance.SingleApplication.Run())
+            {
+                Shutdown();
+                return;
+            }
+            SydaZo.Marketdata.Server = Server();
+            SydaZo.Marketdata.IsSSE = isSSE();
         }
     }
 }

@@ -85,7 +85,7 @@ namespace TelneRia
                 // The config must be pushed before StartRealtime so the restart uses the new
                 // login, provider and proxy.
                 PropagateConfig();
-                if (Marketdata.State != SydaZoRealtimeState.Offline)
+                if (Marketdata.State != SydaZoRealtimeState.Disconnected)
                 {
                     Marketdata.RequestStop();
                 }
@@ -180,7 +180,7 @@ namespace TelneRia
 
             Dispatcher.BeginInvoke((Action)(() =>
             {
-                if (Marketdata.State == SydaZoRealtimeState.Online)
+                if (Marketdata.State == SydaZoRealtimeState.Connected)
                 {
                     OnlineImage.Visibility = System.Windows.Visibility.Visible;
                     OfflineImage.Visibility = System.Windows.Visibility.Collapsed;
@@ -189,7 +189,7 @@ namespace TelneRia
                     return;
                 }
 
-                if (Marketdata.State == SydaZoRealtimeState.Offline)
+                if (Marketdata.State == SydaZoRealtimeState.Disconnected)
                 {
                     OnlineImage.Visibility = System.Windows.Visibility.Collapsed;
                     OfflineImage.Visibility = System.Windows.Visibility.Visible;
@@ -208,7 +208,7 @@ namespace TelneRia
 
             try
             {
-                if (Marketdata.State == SydaZoRealtimeState.Online)
+                if (Marketdata.State == SydaZoRealtimeState.Connected)
                 {
                     // Stale-feed check. MinValue means nothing has been received yet and is
                     // skipped. For example, with the last data at 10:00:00 and now at 10:00:08,

@@ -55,7 +55,7 @@ namespace Vellanex.DDEServer
         /// Null gives an empty string; an unknown id is echoed back unless it is made only of zeros
         /// and spaces, e.g. "000" gives "".
         /// </summary>
-        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        public object Convert(object value, Type targetType = null, object parameter = null, System.Globalization.CultureInfo culture = null)
         {
             if (value != null)
             {

@@ -62,6 +62,7 @@ namespace Vellanex.DDEServer
         SEG,
         LOT,
         POO,
-        TIP
+        TIP,
+        TIT
     }
 }
