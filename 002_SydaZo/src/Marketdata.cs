@@ -101,7 +101,7 @@ namespace SydaZo
                             while (gen == generation && (line = reader.ReadLine()) != null)
                             {
                                 if (line.StartsWith("data:"))
-                                    Dispatch(line.Substring(5).Trim());
+                                    Dispatch(gen, line.Substring(5).Trim());
                             }
                         }
                     }
@@ -112,7 +112,7 @@ namespace SydaZo
                             foreach (var line in wc.DownloadString(Url(session.RTServers, "poll", "session", session.Id)).Split('\n'))
                             {
                                 if (line.Trim() != "")
-                                    Dispatch(line.Trim());
+                                    Dispatch(gen, line.Trim());
                             }
                             Thread.Sleep(PollInterval);
                         }
@@ -131,8 +131,13 @@ namespace SydaZo
             }
         }
 
-        private static void Dispatch(string line)
+        /// <summary>
+        /// A line that reaches a stream after its stop is dropped.
+        /// </summary>
+        private static void Dispatch(int gen, string line)
         {
+            if (gen != generation)
+                return;
             LastRemoteDate = DateTime.Now;
             var trade = Trade.ParseTrade(line);
             if (trade != null)

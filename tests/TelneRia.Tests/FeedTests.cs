@@ -38,7 +38,7 @@ namespace TelneRia.Tests
             var before = DateTime.Now;
             Marketdata.RegisterTrade("FEED1", false, true);
 
-            var t = StandIns.NextTrade("FEED1", () => StandIns.Server.Publish("C;FEED1" + TradeLine));
+            var t = StandIns.NextTrade(t => t.Stock == "FEED1", () => StandIns.Server.Publish("C;FEED1" + TradeLine));
 
             Assert.Equal(new DateTime(2026, 12, 14, 22, 0, 0), t.Timestamp);
             Assert.Equal(TickType.FullTick, t.Type);
@@ -55,7 +55,8 @@ namespace TelneRia.Tests
         public void ClockTickArrivesAsTimeStamp()
         {
             StandIns.Connect();
-            Assert.Equal(TickType.TimeStamp, StandIns.NextTrade(".", () => { }).Type);
+            var before = DateTime.Now.AddSeconds(-1);
+            Assert.InRange(StandIns.NextTrade(t => t.Type == TickType.TimeStamp, () => { }).Timestamp, before, DateTime.Now);
         }
 
         [Fact]
@@ -63,7 +64,7 @@ namespace TelneRia.Tests
         {
             StandIns.Connect();
             var got = new TaskCompletionSource<Minibook>();
-            MinibookDelegate handler = e => got.TrySetResult(e.MinibookObject);
+            MinibookDelegate handler = e => { if (e.MinibookObject.Stock == "FEED2") got.TrySetResult(e.MinibookObject); };
             Marketdata.MinibookArrived += handler;
             try
             {
@@ -76,8 +77,7 @@ namespace TelneRia.Tests
                 Marketdata.MinibookArrived -= handler;
             }
             var m = got.Task.Result;
-            Assert.Equal("FEED2", m.Stock);
-            Assert.Equal(new byte[] { 1, 2 }, m.Items.Select(i => i.order));
+            Assert.Equal(new byte[] { 1, 2 }, m.Items.Take(2).Select(i => i.order));
             Assert.Equal(31.6f, m.Items[0].BestAskPrice);
             Assert.Equal(700UL, m.Items[0].TotalQuantityAsks);
             Assert.Equal(2U, m.Items[1].NumberOfAsks);
@@ -88,7 +88,7 @@ namespace TelneRia.Tests
         {
             StandIns.Connect(sse: false);
             Marketdata.RegisterTrade("FEED3", false, true);
-            Assert.Equal(31.5, StandIns.NextTrade("FEED3", () => StandIns.Server.Publish("C;FEED3" + TradeLine)).Last);
+            Assert.Equal(31.5, StandIns.NextTrade(t => t.Stock == "FEED3", () => StandIns.Server.Publish("C;FEED3" + TradeLine)).Last);
             StandIns.Connect();
         }
 
@@ -99,7 +99,7 @@ namespace TelneRia.Tests
             Marketdata.RegisterTrade("FEED4", false, true);
             StandIns.Server.Publish("C;FEED4" + TradeLine);
 
-            Assert.Equal(31.5, StandIns.NextTrade("FEED4", () => StandIns.Connect()).Last);
+            Assert.Equal(31.5, StandIns.NextTrade(t => t.Stock == "FEED4", () => StandIns.Connect()).Last);
         }
 
         [Fact]

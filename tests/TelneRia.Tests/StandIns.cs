@@ -61,17 +61,17 @@ namespace TelneRia.Tests
         }
 
         /// <summary>
-        /// The first trade of symbol that arrives after publish runs.
+        /// The first trade that matches and arrives after publish runs.
         /// </summary>
-        public static Trade NextTrade(string symbol, Action publish)
+        public static Trade NextTrade(Func<Trade, bool> match, Action publish)
         {
             var got = new TaskCompletionSource<Trade>();
-            TradeDelegate handler = e => { if (e.TradeObject.Stock == symbol) got.TrySetResult(e.TradeObject); };
+            TradeDelegate handler = e => { if (match(e.TradeObject)) got.TrySetResult(e.TradeObject); };
             Marketdata.TradeArrived += handler;
             try
             {
                 publish();
-                Assert.True(got.Task.Wait(5000), "no trade of " + symbol);
+                Assert.True(got.Task.Wait(5000), "no trade");
                 return got.Task.Result;
             }
             finally

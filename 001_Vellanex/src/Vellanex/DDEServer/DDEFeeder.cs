@@ -40,9 +40,10 @@ namespace Vellanex.DDEServer
             Translator = translator;
             this.Service = Service;
             _ddeContext = ddcon;
+            // The bridge comes first, so that an update arriving meanwhile finds it.
+            getDDE();
             Marketdata.TradeArrived += new TradeDelegate(SydaZo_TradeArrived);
             Marketdata.MinibookArrived += new MinibookDelegate(SydaZo_MinibookArrived);
-            getDDE();
         }
 
         private void SydaZo_MinibookArrived(MinibookEventArgs e)
@@ -95,10 +96,9 @@ namespace Vellanex.DDEServer
 
         private RequestInfo ExtractInfo(string topico, string item)
         {
-            // The prefix is removed before translation, so the prefixed and plain item names
-            // resolve to the same field.
-            if (item.Contains("_xlbgnm."))
-                item = item.Replace("_xlbgnm.", "");
+            // The quotes and the prefix, in either case, are removed before translation, so the
+            // aliases and the plain item names resolve to the same field.
+            item = System.Text.RegularExpressions.Regex.Replace(item.Trim('\''), "_xlbgnm\\.", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             return Translator.ExtractInfo(topico, item);
         }
 
@@ -535,7 +535,7 @@ namespace Vellanex.DDEServer
                     {
                         // The placeholder goes at list position i - 1 so that it sits roughly in
                         // level order. Lookups go by the order field, not by position.
-                        m.Items.Insert(i - 1, new MinibookItem());
+                        m.Items.Insert(i - 1, new MinibookItem { order = (byte)i });
                     }
                 }
             }
@@ -622,9 +622,9 @@ namespace Vellanex.DDEServer
                 if (bTrade || t.BuyerBroker != oldT.BuyerBroker)
                     ConvertAndAdvise(symbol, FieldDescs.BUY, 0);
                 if (bTrade || t.SellerBroker != oldT.SellerBroker)
-                    ConvertAndAdvise(symbol, FieldDescs.BUC, 0);
-                if (bTrade || t.BuyerBroker != oldT.BuyerBroker)
                     ConvertAndAdvise(symbol, FieldDescs.SEC, 0);
+                if (bTrade || t.BuyerBroker != oldT.BuyerBroker)
+                    ConvertAndAdvise(symbol, FieldDescs.BUC, 0);
                 // VAR and VAP are derived from Last, and VH registrations use Last too, so they
                 // are re-advised whenever Last changes.
                 if (bTrade || t.Last != oldT.Last)

@@ -33,7 +33,7 @@ namespace Vellanex.DDEServer.Translators
                     else if(cmd.EndsWith("E"))
                         Index = 5;
                     cmd = cmd.Substring(0,3);
-                } else { 
+                } else if (Index == 0) { 
                     Index = 1;
                 }
             }
