@@ -26,7 +26,7 @@ namespace SydaZo
         /// The realtime stream comes as Server-Sent Events; when false it is polled.
         /// </summary>
         public static bool IsSSE = true;
-        public static int PollInterval = 500;
+        const int PollInterval = 500;
 
         public static string UserId { get; set; }
         public static string Pwd { get; set; }

@@ -66,11 +66,9 @@ namespace tzDDE.Server
         protected DdeServer(string service, DdeContext context)
         {
             Service = service;
-            Context = context;
         }
 
         public string Service { get; private set; }
-        public DdeContext Context { get; private set; }
         public bool IsRegistered { get; private set; }
 
         /// <summary>
