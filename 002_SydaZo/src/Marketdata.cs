@@ -172,8 +172,7 @@ namespace SydaZo
             var x = key.Split(new[] { ';' }, 2);
             try
             {
-                using (var wc = WCHelper.Get())
-                    wc.DownloadString(Url(session.RTServers, "subscribe", "session", session.Id, "kind", x[0], "symbol", x[1]));
+                Download(Url(session.RTServers, "subscribe", "session", session.Id, "kind", x[0], "symbol", x[1]));
             }
             catch (Exception ex)
             {
