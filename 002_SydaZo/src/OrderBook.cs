@@ -60,7 +60,7 @@ namespace SydaZo
                     // leaves "PETR4;..." and values[0] is the instrument.
                     book = book.Remove(0, 3);
                     var values = book.Split(';');
-                    var instrument = values[0];
+                    var instrument = values[0].Trim();
 
                     CancellationsInOrderBook last;
                     // A delta line can only be applied once a full BC line (or an earlier D2) has
@@ -149,9 +149,8 @@ namespace SydaZo
                     book = book.Remove(0, 3);
                     var values = book.Split(';');
                     var obj = new CancellationsInOrderBook();
-                    // Only the instrument is trimmed, so the key here matches Lasts lookups that
-                    // trim; D2 does not trim values[0], so padded names there miss the stored
-                    // state.
+                    // Only the instrument is trimmed, so the key here matches Lasts lookups, which
+                    // trim it too.
                     obj.Stock = values[0].Trim();
                     obj.BrokerIdentification = values[1];
                     obj.IndicationOfTypeOfCancellation = values[2].ToCharArray()[0];

@@ -254,6 +254,23 @@ namespace TelneRia.Tests
             Assert.Equal("", converter.Convert(DateTime.MinValue, null, "{0:d}", null));
             Assert.Equal(1.5.ToString("N2"), converter.Convert(1.5, null, "{0:N2}", null));
             Assert.Equal("PETR4", converter.Convert("PETR4", null, null, null));
+            Assert.Equal("", converter.Convert(null, null, null, null));
+        }
+
+        [Fact]
+        public void SettingsKeepThePasswordsUnreadableInTheRegistry()
+        {
+            Configurations.Set(new Configurations { Login = "user", Pwd = "segredo", ProxyPwd = "proxy", Provider = "VELLANEX", ADVFN = true });
+            using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Vellanex\\TelneRia", true))
+            {
+                Assert.DoesNotContain("segredo", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((string)key.GetValue("Pwd"))));
+                var saved = Configurations.Get();
+                Assert.Equal(new object[] { "segredo", "proxy", true }, new object[] { saved.Pwd, saved.ProxyPwd, saved.ADVFN });
+
+                // A password saved by an earlier version, in plain base64, is still read.
+                key.SetValue("Pwd", Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("antiga")));
+            }
+            Assert.Equal("antiga", Configurations.Get().Pwd);
         }
 
         [Fact]

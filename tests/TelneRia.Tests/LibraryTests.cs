@@ -62,6 +62,10 @@ namespace TelneRia.Tests
             CancellationsInOrderBook.ParseCancellationsInOrderBookD2("D2;CAN1; ;3;1;V");
             Assert.Empty(book.Asks);
             Assert.Empty(book.AggAsks);
+
+            // A delta whose instrument is padded, as full lines are, applies to the same state.
+            Assert.NotNull(CancellationsInOrderBook.ParseCancellationsInOrderBookD2("D2;CAN1   ; ;1;1;A"));
+            Assert.Empty(book.Bids);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using System;
+using System.Security.Cryptography;
 using System.Text;
 
 namespace TelneRia
@@ -26,12 +27,12 @@ namespace TelneRia
                     if (regkey != null) {
                         ret.Login = regkey.GetValue("Login", "").ToString();
                         string tmp = regkey.GetValue("Pwd", "").ToString();
-                        ret.Pwd = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(tmp));
+                        ret.Pwd = Unprotect(tmp);
                         ret.Timezone = regkey.GetValue("Timezone", "").ToString();
                         ret.UseProxy = regkey.GetValue("UseProxy", "").ToString() == "true";
                         ret.ProxyLogin = regkey.GetValue("ProxyLogin", "").ToString();
                         tmp = regkey.GetValue("ProxyPwd", "").ToString();
-                        ret.ProxyPwd = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(tmp));
+                        ret.ProxyPwd = Unprotect(tmp);
                         ret.ProxyUrl = regkey.GetValue("ProxyUrl", "").ToString();
                         ret.ADVFN = regkey.GetValue("ADVFN", "").ToString() == "true";
                         ret.Apligraf = regkey.GetValue("Apligraf", "").ToString() == "true";
@@ -53,15 +54,16 @@ namespace TelneRia
                 if (regkey == null) {
                     regkey = Registry.CurrentUser.CreateSubKey("Software\\Vellanex\\TelneRia");
                 }
+                using (regkey)
                 if (regkey != null) {
                     regkey.SetValue("Login", c.Login ?? "");
-                    string tmp = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(c.Pwd ?? ""));
+                    string tmp = Protect(c.Pwd);
                     regkey.SetValue("Pwd", tmp ?? "");
                     regkey.SetValue("Timezone", c.Timezone ?? "");
                     regkey.SetValue("UseProxy", c.UseProxy ? "true" : "false");
                     regkey.SetValue("ProxyUrl", c.ProxyUrl ?? "");
                     regkey.SetValue("ProxyLogin", c.ProxyLogin ?? "");
-                    tmp = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(c.ProxyPwd ?? ""));
+                    tmp = Protect(c.ProxyPwd);
                     regkey.SetValue("ProxyPwd", tmp ?? "");
                     regkey.SetValue("ADVFN", c.ADVFN ? "true" : "false");
                     regkey.SetValue("Apligraf", c.Apligraf ? "true" : "false");
@@ -72,6 +74,25 @@ namespace TelneRia
                }
             }
             catch { }
+        }
+
+        /// <summary>
+        /// Passwords are saved encrypted for the Windows user (DPAPI), in base64.
+        /// </summary>
+        static string Protect(string s) {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(s ?? ""), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>
+        /// A password saved in plain base64 by an earlier version is read as it is.
+        /// </summary>
+        static string Unprotect(string s) {
+            byte[] data = Convert.FromBase64String(s);
+            try {
+                data = ProtectedData.Unprotect(data, null, DataProtectionScope.CurrentUser);
+            }
+            catch (CryptographicException) { }
+            return Encoding.UTF8.GetString(data);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Vellanex.DDEServer
             {
                 return String.Format(culture, toFormat, value);
             }
-            return value.ToString();
+            return value?.ToString() ?? String.Empty;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter,
