@@ -195,14 +195,14 @@ namespace TelneRia.Tests
         {
             var today = DateTime.Today;
             File.WriteAllText(Path.Combine(StandIns.Data, "history", "VOL1.1440.json"),
-                "[{\"Data\":\"" + today.AddDays(-2).ToString("yyyy-MM-dd") + "\",\"Fec\":100},{\"Data\":\"" + today.AddDays(-1).ToString("yyyy-MM-dd") + "\",\"Fec\":110}," +
+                "[{\"Data\":\"" + today.AddDays(-2).ToString("yyyy-MM-dd") + "\",\"Fec\":100},{\"Data\":\"" + today.AddDays(-1).ToString("yyyy-MM-dd") + "\",\"Fec\":115}," +
                 "{\"Data\":\"" + today.ToString("yyyy-MM-dd") + "\",\"Fec\":121}]");
             Formats(false);
             Client("TZ", "VOL1").Request("ULT");
             StandIns.Server.Publish("C;VOL1;14/12/2026 13:00:00;121;100;121;100;110;3;300;33100;100;12100;8;27");
             Answers(121.0.ToString(), "TZ", "VOL1", "ULT");
 
-            Assert.Equal(50.4334066350, double.Parse(Client("TZ", "VOL1").Request("VH3")), 6);
+            Assert.Equal(70.5649854605, double.Parse(Client("TZ", "VOL1").Request("VH3")), 6);
             Assert.Equal(0.0.ToString("N10"), Client("TZ", "VOL1").Request("VH4"));
         }
 

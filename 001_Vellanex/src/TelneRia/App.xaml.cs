@@ -41,7 +41,7 @@ namespace TelneRia
             string result = "";
 
             RegistryKey HKCU = Registry.CurrentUser;
-            RegistryKey VellaNexkey = HKCU.OpenSubKey(@"Software\VellaNex\TelneRia\Config");
+            using (RegistryKey VellaNexkey = HKCU.OpenSubKey(@"Software\VellaNex\TelneRia\Config"))
 
             if (VellaNexkey != null)
             {

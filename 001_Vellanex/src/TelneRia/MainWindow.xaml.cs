@@ -52,8 +52,7 @@ namespace TelneRia
 
         private void SairMenuItem_Click_1(object sender, RoutedEventArgs e)
         {
-            Marketdata.RegisterTrade("PETR4", false, true);
-            Marketdata.RegisterMini("PETR4", false);
+            Application.Current.Shutdown();
         }
 
         private void LimparCacheMenuItem_Click_1(object sender, RoutedEventArgs e)

@@ -1,3 +1,4 @@
+using System;
 using TelneRia;
 using System.Text;
 using tzDDE.Proof;
@@ -41,7 +42,9 @@ namespace Vellanex.DDEServer
             try {
                 Register();
             }
-            catch { }
+            catch (Exception er) {
+                LogProvider.Add(LogProvider.LogEntryType.Error, er.Message);
+            }
         }
 
         public DDEServerBridge(string service, DdeContext context)
@@ -59,7 +62,9 @@ namespace Vellanex.DDEServer
                     }
                 }
             }
-            catch { }
+            catch (Exception er) {
+                LogProvider.Add(LogProvider.LogEntryType.Error, er.Message);
+            }
         }
 
         protected override bool OnBeforeConnect(string topic) {

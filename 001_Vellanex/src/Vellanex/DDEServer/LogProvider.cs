@@ -21,6 +21,7 @@ namespace Vellanex.DDEServer
         /// Instance of Thelogger
         /// </summary>
         public static StreamWriter LogWriter = null;
+        static string LogFileName = null;
 
         /// <summary>
         /// Presenter that shows a tooltip on the notification area for error entries
@@ -141,10 +142,11 @@ namespace Vellanex.DDEServer
             // The file name uses today's date, e.g. 20240105.log.
             var FileName = Path.Combine(folder, DateTime.Today.ToString("yyyyMMdd") + ".log");
 
-            // The writer is opened once and kept, so later entries go to the first file opened
-            // even after the date changes.
-            if (LogWriter == null)
+            // The writer is kept until the date changes, then the new day's file is opened.
+            if (LogWriter == null || LogFileName != FileName)
             {
+                LogWriter?.Dispose();
+                LogFileName = FileName;
                 // ReadWrite sharing lets other programs read the file while it is open; seeking to
                 // the end appends.
                 FileStream fs = new FileStream(FileName, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite);

@@ -57,8 +57,8 @@ namespace Vellanex.DDEServer
             for (int i = 0; i < Length - 1; i++)
                 sum += Math.Log(Convert.ToDouble(bars[i].Close) / Convert.ToDouble(bars[i + 1].Close));
 
-            // The mean divides by Length, not by the number of returns.
-            double mean = 1d / Length * sum;
+            // The mean divides by the number of returns.
+            double mean = 1d / (Length - 1) * sum;
 
             double std = 0;
             for (int i = 0; i < Length - 1; i++)

@@ -11,7 +11,7 @@ namespace Vellanex.DDEServer.Translators
         public RequestInfo ExtractInfo(string topico, string item) {
             string sym = topico;
             if (topico.StartsWith("BOV_") || topico.StartsWith("BMF_")) {
-                sym = topico.Remove(0, 4);
+                sym = topico.Remove(0, 4).ToUpper();
             }
             if (topico != sym && !ConversionBag.ContainsKey(sym)) {
                 ConversionBag.Add(sym, topico);
