@@ -379,6 +379,11 @@ namespace SydaZo
                     QuantityShown = updateOrderBook.QuantityShown
                 };
                 Aggregated.Add(agg);
+
+                if (Aggregated == AggBids)
+                    MaxQttForBidAgg = agg.QuantityShown;
+                else
+                    MaxQttForAskAgg = agg.QuantityShown;
             }
             else
             {
@@ -507,9 +512,15 @@ namespace SydaZo
                 {
                     DirOrder.Clear();
                     if (cancellationsInOrderBookRT.DirectionOfOffer.Equals('A'))
+                    {
                         AggBids.Clear();
+                        MaxQttForBidAgg = 0;
+                    }
                     else
+                    {
                         AggAsks.Clear();
+                        MaxQttForAskAgg = 0;
+                    }
                 }
 
                 return index;
@@ -549,22 +560,27 @@ namespace SydaZo
         }
 
         /// <summary>
-        /// 'D' starts a retransmission by emptying both sides and their aggregates. 'F' ends it.
-        /// Any other indicator is ignored.
+        /// 'D' starts a retransmission by emptying both sides, their aggregates and maxima. 'F'
+        /// ends it. Any other indicator is ignored.
         /// </summary>
         public virtual void ProcessRetransmitOrderBook(RetransmitOrderBook retransmitOrderBookRT)
         {
-            if (retransmitOrderBookRT.Indicator == 'D') // If it's beginning of retransmit, clear books and wait.
+            lock (Stock)
             {
-                Retransmiting = true;
-                Asks.Clear();
-                Bids.Clear();
-                AggAsks.Clear();
-                AggBids.Clear();
-            }
-            else if (retransmitOrderBookRT.Indicator == 'F')
-            {
-                Retransmiting = false;
+                if (retransmitOrderBookRT.Indicator == 'D') // If it's beginning of retransmit, clear books and wait.
+                {
+                    Retransmiting = true;
+                    Asks.Clear();
+                    Bids.Clear();
+                    AggAsks.Clear();
+                    AggBids.Clear();
+                    MaxQttForAskAgg = 0;
+                    MaxQttForBidAgg = 0;
+                }
+                else if (retransmitOrderBookRT.Indicator == 'F')
+                {
+                    Retransmiting = false;
+                }
             }
         }
 

@@ -125,9 +125,9 @@ namespace AfWQxnqUMuJ5QL40WH
 				// Only the first pair goes without the leading comma, e.g. "Text: hi" or "Name: a,
 				// Path: b".
 				if (result.Length == 0)
-					result += property.Name + ": " + property.GetValue(this, null).ToString();
+					result += property.Name + ": " + property.GetValue(this, null);
 				else
-					result += ", " + property.Name + ": " + property.GetValue(this, null).ToString();
+					result += ", " + property.Name + ": " + property.GetValue(this, null);
 			}
 			return result;
 		}
