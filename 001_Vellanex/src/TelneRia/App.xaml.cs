@@ -42,7 +42,6 @@ namespace TelneRia
 
             RegistryKey HKCU = Registry.CurrentUser;
             using (RegistryKey VellaNexkey = HKCU.OpenSubKey(@"Software\VellaNex\TelneRia\Config"))
-
             if (VellaNexkey != null)
             {
                 if (VellaNexkey.GetValue(akey) != null)
