@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace Handles
 {
 	// Internal wrapper for a Native DDE Pointer
-	abstract class NativeHandleBase : AfWQxnqUMuJ5QL40WH.DdePacket
+	abstract class NativeHandleBase : Packets.DdePacket
 	{
 		// This is the actual wrapped DDE object
 		nint handle;
@@ -13,7 +13,6 @@ namespace Handles
 		// Accepts pointer to native DDE Object
 		public NativeHandleBase(nint handle)
 		{
-			this.handle = IntPtr.Zero;
 			this.handle = handle;
 		}
 		
@@ -27,13 +26,12 @@ namespace Handles
 
 namespace Texts
 {
-	sealed class TextEventArgs : AfWQxnqUMuJ5QL40WH.DdePacket
+	sealed class TextEventArgs : Packets.DdePacket
 	{
 		private string text;
 
 		public TextEventArgs(string text)
 		{
-			this.text = "";
 			this.text = text;
 		}
 
@@ -44,7 +42,7 @@ namespace Texts
 	}
 }
 
-namespace nQuoULObnMKeirms0S
+namespace Resources
 {
 	/// <summary>
 	/// Every value passed in is stored as given; nothing is checked.
@@ -60,11 +58,6 @@ namespace nQuoULObnMKeirms0S
 		// ctor
 		public ResourceEntry(string name, string path, bool isEnabled, nint offset, nint length, nint handle) : base(handle)
 		{
-			this.name = "";
-			this.path = "";
-			this.offset = IntPtr.Zero;
-			this.length = IntPtr.Zero;
-
 			this.name = name;
 			this.path = path;
 			this.isEnabled = isEnabled;
@@ -100,7 +93,7 @@ namespace nQuoULObnMKeirms0S
 	}
 }
 
-namespace AfWQxnqUMuJ5QL40WH
+namespace Packets
 {
 	// Base Class for DDE Packets
 	abstract class DdePacket : System.EventArgs
