@@ -23,7 +23,7 @@ namespace TelneRia
 
             // Stops saving when no broker is picked, so Provider is never left unset by this
             // dialog.
-            if (BrokerTextBox.SelectedIndex < 0)
+            if (BrokerComboBox.SelectedIndex < 0)
             {
                 MessageBox.Show("Selecione um servidor!");
                 return;
@@ -57,19 +57,19 @@ namespace TelneRia
 
             // Each provider code is tied to a ComboBox item position; reordering the XAML items
             // requires changing this chain and the matching one in Window_Loaded_1.
-            if (BrokerTextBox.SelectedIndex == 0)
+            if (BrokerComboBox.SelectedIndex == 0)
             {
                 c.Provider = "VELLANEX";
             }
-            else if (BrokerTextBox.SelectedIndex == 1) //CLEAR
+            else if (BrokerComboBox.SelectedIndex == 1) //CLEAR
             {
                 c.Provider = "CLEAR";
             }
-            else if (BrokerTextBox.SelectedIndex == 2)
+            else if (BrokerComboBox.SelectedIndex == 2)
             {
                 c.Provider = "RICO";
             }
-            else if (BrokerTextBox.SelectedIndex == 3)
+            else if (BrokerComboBox.SelectedIndex == 3)
             {
                 c.Provider = "XPI";
             }
@@ -105,19 +105,19 @@ namespace TelneRia
             {
                 if (c.Provider == "VELLANEX")
                 {
-                    BrokerTextBox.SelectedIndex = 0;
+                    BrokerComboBox.SelectedIndex = 0;
                 }
                 else if (c.Provider == "CLEAR")
                 {
-                    BrokerTextBox.SelectedIndex = 1;
+                    BrokerComboBox.SelectedIndex = 1;
                 }
                 else if (c.Provider == "RICO")
                 {
-                    BrokerTextBox.SelectedIndex = 2;
+                    BrokerComboBox.SelectedIndex = 2;
                 }
                 else if (c.Provider == "XPI")
                 {
-                    BrokerTextBox.SelectedIndex = 3;
+                    BrokerComboBox.SelectedIndex = 3;
                 }
             }
 
