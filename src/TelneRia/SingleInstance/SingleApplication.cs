@@ -3,7 +3,7 @@ using System.Threading;
 namespace SingleInstance
 {
     /// <summary>
-    /// SymbolsSingleApplication instance class. If an Process is already running do not start a new one
+    /// Single application instance class. If a process is already running do not start a new one
     /// </summary>
     public class SingleApplication
     {

@@ -15,9 +15,9 @@ namespace TelneRia
         /// </summary>
         public static bool isSSE()
         {
-            string DDEstring = StringConfigFromRegistry("DisableSSE");
+            string disableSSE = StringConfigFromRegistry("DisableSSE");
 
-            return (string.IsNullOrEmpty(DDEstring) || DDEstring != "True");
+            return (string.IsNullOrEmpty(disableSSE) || disableSSE != "True");
         }
 
         public static string Server()
