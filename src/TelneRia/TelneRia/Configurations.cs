@@ -26,13 +26,11 @@ namespace TelneRia
                 using (var regkey = Registry.CurrentUser.OpenSubKey("Software\\Vellanex\\TelneRia", false)) {
                     if (regkey != null) {
                         ret.Login = regkey.GetValue("Login", "").ToString();
-                        string tmp = regkey.GetValue("Pwd", "").ToString();
-                        ret.Pwd = Unprotect(tmp);
+                        ret.Pwd = Unprotect(regkey.GetValue("Pwd", "").ToString());
                         ret.Timezone = regkey.GetValue("Timezone", "").ToString();
                         ret.UseProxy = regkey.GetValue("UseProxy", "").ToString() == "true";
                         ret.ProxyLogin = regkey.GetValue("ProxyLogin", "").ToString();
-                        tmp = regkey.GetValue("ProxyPwd", "").ToString();
-                        ret.ProxyPwd = Unprotect(tmp);
+                        ret.ProxyPwd = Unprotect(regkey.GetValue("ProxyPwd", "").ToString());
                         ret.ProxyUrl = regkey.GetValue("ProxyUrl", "").ToString();
                         ret.ADVFN = regkey.GetValue("ADVFN", "").ToString() == "true";
                         ret.Apligraf = regkey.GetValue("Apligraf", "").ToString() == "true";
@@ -49,22 +47,19 @@ namespace TelneRia
 
         public static void Set(Configurations c) {
             try {
-                RegistryKey regkey = null;
-                regkey = Registry.CurrentUser.OpenSubKey("Software\\Vellanex\\TelneRia", true);
+                RegistryKey regkey = Registry.CurrentUser.OpenSubKey("Software\\Vellanex\\TelneRia", true);
                 if (regkey == null) {
                     regkey = Registry.CurrentUser.CreateSubKey("Software\\Vellanex\\TelneRia");
                 }
                 using (regkey)
                 if (regkey != null) {
                     regkey.SetValue("Login", c.Login ?? "");
-                    string tmp = Protect(c.Pwd);
-                    regkey.SetValue("Pwd", tmp ?? "");
+                    regkey.SetValue("Pwd", Protect(c.Pwd));
                     regkey.SetValue("Timezone", c.Timezone ?? "");
                     regkey.SetValue("UseProxy", c.UseProxy ? "true" : "false");
                     regkey.SetValue("ProxyUrl", c.ProxyUrl ?? "");
                     regkey.SetValue("ProxyLogin", c.ProxyLogin ?? "");
-                    tmp = Protect(c.ProxyPwd);
-                    regkey.SetValue("ProxyPwd", tmp ?? "");
+                    regkey.SetValue("ProxyPwd", Protect(c.ProxyPwd));
                     regkey.SetValue("ADVFN", c.ADVFN ? "true" : "false");
                     regkey.SetValue("Apligraf", c.Apligraf ? "true" : "false");
                     regkey.SetValue("Enfoque", c.Enfoque ? "true" : "false");

@@ -107,7 +107,7 @@ namespace Vellanex.DDEServer
             List<DDEident> ret = Translator.MakeDDEIdent(Symbol, Field, Index);
             // Aliases are only added when the translator returned at least one identifier with a
             // non-empty item.
-            if (ret != null && ret.Count > 0 && ret[0].Item != null && ret[0].Item.Length > 0 && ret[0].Item.Length > 0)
+            if (ret != null && ret.Count > 0 && ret[0].Item != null && ret[0].Item.Length > 0)
             {
                 // When the first item name ends in a digit, the same value is also advised under
                 // three more spellings: quoted, with the _xlbgnm. prefix, and both. Every form a

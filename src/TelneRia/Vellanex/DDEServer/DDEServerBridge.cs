@@ -29,8 +29,7 @@ namespace Vellanex.DDEServer
         }
 
         private byte[] GetData(string topic, string item) {
-            string ret = "";
-            ret = DoOnRequestData(topic, item);
+            string ret = DoOnRequestData(topic, item);
             if (ret != "")
                 return Encoding.ASCII.GetBytes(ret + '\0');
             else

@@ -93,7 +93,6 @@ namespace Vellanex.Timezone
         public static string GetLocalTimezoneKey()
         {
             String LocalKey = TimeZone.CurrentTimeZone.StandardName;
-            String DaylightKey = TimeZone.CurrentTimeZone.DaylightName;
             // Each call rereads the whole registry list.
             foreach (var tz in WindowsTimeZoneInfo.GetTimeZonesFromRegistry())
                 if (tz.StandardName.Contains(LocalKey))
@@ -107,7 +106,6 @@ namespace Vellanex.Timezone
         public static String GetLocaltimezoneDisplay()
         {
             String LocalKey = TimeZone.CurrentTimeZone.StandardName;
-            String DaylightKey = TimeZone.CurrentTimeZone.DaylightName;
             foreach (var tz in WindowsTimeZoneInfo.GetTimeZonesFromRegistry())
                 if (tz.StandardName.Contains(LocalKey))
                     return tz.DisplayName;
