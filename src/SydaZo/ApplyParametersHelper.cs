@@ -29,10 +29,8 @@ namespace SydaZo
                 if (Ajustes[i].Data <= Date)
                     break;
 
-                decimal? VPreco = retVal * Ajustes[i].FatorVal;
-
                 // A null factor resets the running product to one.
-                retVal = VPreco ?? decimal.One;
+                retVal = retVal * Ajustes[i].FatorVal ?? decimal.One;
             }
 
             inicio = i;
@@ -55,8 +53,7 @@ namespace SydaZo
                 if (Ajustes[i].Data <= Date)
                     break;
 
-                decimal? VquantFatorQtt = Ajustes[i].FatorQTT;
-                retVal = VquantFatorQtt ?? decimal.One;
+                retVal = Ajustes[i].FatorQTT ?? decimal.One;
             }
 
             inicio = i;

@@ -144,21 +144,21 @@ namespace SydaZo
            
             book = book.Remove(0, 3);
             
-            string[] book1 = book.Split(';');
+            string[] fields = book.Split(';');
 
-            b.Stock = book1[0].Trim();
+            b.Stock = fields[0].Trim();
 
             string Dir = "";
-            for (int j = 1; j < book1.Length; j++)
+            for (int j = 1; j < fields.Length; j++)
             {
                 #region PopulateBookEntry
-                if (book1[j].Trim() == "V" || book1[j].Trim() == "A") //VENDA || COMPRA
+                if (fields[j].Trim() == "V" || fields[j].Trim() == "A") //VENDA || COMPRA
                 {
-                    Dir = book1[j].Trim();
+                    Dir = fields[j].Trim();
                     continue;
                 }
 
-                string[] bookEntryString = book1[j].Split('@');
+                string[] bookEntryString = fields[j].Split('@');
 
                 if (bookEntryString.Length >= 6)
                 {
@@ -586,11 +586,7 @@ namespace SydaZo
 
         public static Book GetBookFor(string symbol)
         {
-            return Books.GetOrAdd(symbol, (b) =>
-            {
-                Book Ret = new Book(b);
-                return Ret;
-            });
+            return Books.GetOrAdd(symbol, (b) => new Book(b));
         }
     }
 }

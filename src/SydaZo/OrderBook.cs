@@ -129,7 +129,7 @@ namespace SydaZo
             {
                 // Any parse error, short line or missing book is logged and reported as null; the
                 // caller never sees the exception.
-                SydaZo.CancellationsInOrderBook.Logger.Error(ex, "ParseCancellationsInOrderBook");
+                Logger.Error(ex, "ParseCancellationsInOrderBook");
             }
             return null;
         }
@@ -167,7 +167,7 @@ namespace SydaZo
             }
             catch (Exception ex)
             {
-                SydaZo.CancellationsInOrderBook.Logger.Error(ex, "ParseCancellationsInOrderBook");
+                Logger.Error(ex, "ParseCancellationsInOrderBook");
             }
             return null;
         }
